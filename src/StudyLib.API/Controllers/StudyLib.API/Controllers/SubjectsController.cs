@@ -23,7 +23,7 @@ namespace StudyLib.API.Controllers
             return await _context.Subject
                 .Where(a => (a.StudyGroupId == groupId))
                     .Include(c => c.Tests)
-                    .Where(c => (c.Tests.Count == 0 || c.Tests.Last().ApplicationDate > System.DateTime.Now.Date))
+                    .Where(c => (c.Tests.Count == 0 || c.Tests.OrderBy(t => t.ApplicationDate).Last().ApplicationDate > System.DateTime.Now.Date))
                 .OrderBy(c => c.SubjectName)
                 .Include(a => a.StudyGroup)
                     .Include(c => c.Semester)
@@ -37,7 +37,7 @@ namespace StudyLib.API.Controllers
             return await _context.Subject
                 .Where(a => a.Id == id)
                 .Include(a => a.StudyGroup)
-                .ThenInclude(b => b.ApplicationUserGroups.Where(c => c.ApplicationUser.Id == userId))
+                .ThenInclude(b => b.Candidates.Where(c => c.ApplicationUser.Id == userId))
                 .FirstOrDefaultAsync();
         }
 

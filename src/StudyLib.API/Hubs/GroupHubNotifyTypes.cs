@@ -1,0 +1,11 @@
+namespace StudyLib.API
+{
+    public enum GroupHubNotifyTypes
+    {
+        PendingRequest,
+        ApprovedRequest,
+        DeniedRequest,
+        RequestApprovedUserNotify,
+        RequestCanceledUserNotify
+    }
+}

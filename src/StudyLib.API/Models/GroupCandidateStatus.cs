@@ -1,0 +1,8 @@
+namespace StudyLib.API.Models
+{
+    public enum GroupCandidateStatus
+    {
+        Сокурсник,
+        Пропуск
+    }
+}

@@ -1,0 +1,7 @@
+namespace StudyLib.Models
+{
+    public class Semester
+    {
+        public long Id { get; set; }
+    }
+}
