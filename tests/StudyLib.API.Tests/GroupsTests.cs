@@ -28,13 +28,14 @@ namespace StudyLib.API.Tests
         [Fact]
         public async Task AddListGetUpdateAndDeleteGroups()
         {
-            var client = _factory.CreateClient();
+            var client = (await _factory.SignUp()).Client;
             var first = await _factory.CreateGroup(client);
             var second = await _factory.CreateGroup(client);
             await client.PutAsJsonAsync($"api/Groups/update/{first}", new { shortName = "ПМ" });
             var group = await client.GetFromJsonAsync<JsonElement>($"api/Groups/get-by-id/{first}");
             Assert.Equal("ПМ", group.GetProperty("shortName").GetString());
             Assert.Equal(HttpStatusCode.BadRequest, (await client.PutAsJsonAsync("api/Groups/update/999999", new { })).StatusCode);
+            Assert.Equal(HttpStatusCode.Unauthorized, (await _factory.CreateClient().DeleteAsync($"api/Groups/delete/{second}")).StatusCode);
             await client.DeleteAsync($"api/Groups/delete/{second}");
             Assert.Equal(HttpStatusCode.NotFound, (await client.GetAsync($"api/Groups/get-by-id/{second}")).StatusCode);
         }
@@ -62,11 +63,14 @@ namespace StudyLib.API.Tests
             Assert.Equal(groupId, mine[0].GetProperty("id").GetInt64());
 
             await _factory.AddMember(groupId, other);
-            await client.GetAsync($"api/Groups/leave/{groupId}/{other.Id}");
+            Assert.Equal("1 1", await Counts(client, groupId));
+            await client.GetAsync($"api/groupCandidates/accept/{groupId}/{other.Id}");
+            Assert.Equal(HttpStatusCode.BadRequest, (await client.GetAsync($"api/Groups/leave/{groupId}/{other.Id}")).StatusCode);
+            await other.Client.GetAsync($"api/Groups/leave/{groupId}/{other.Id}");
             await _factory.Join(groupId, other);
             await client.DeleteAsync($"api/groupCandidates/decline/{groupId}/{other.Id}");
             Assert.Equal("1 0", await Counts(client, groupId));
-            var notMember = await client.GetAsync($"api/Groups/leave/{groupId}/{other.Id}");
+            var notMember = await other.Client.GetAsync($"api/Groups/leave/{groupId}/{other.Id}");
             Assert.StartsWith("Не вдалося вийти з групи.", await notMember.Content.ReadAsStringAsync());
         }
 

@@ -62,6 +62,7 @@ namespace StudyLib.API.Tests
             await member.Client.PutAsJsonAsync($"api/Test/{id}", new { test.subjectId, applicationDate = "2027-02-01" });
             var changed = await member.Client.GetFromJsonAsync<JsonElement>($"api/Test/{id}");
             Assert.Equal("2027-02-01T00:00:00", changed.GetProperty("applicationDate").GetString());
+            Assert.Equal(HttpStatusCode.Forbidden, (await outsider.Client.DeleteAsync($"api/Test/{id}")).StatusCode);
             await member.Client.DeleteAsync($"api/Test/{id}");
             Assert.Equal(HttpStatusCode.NotFound, (await member.Client.GetAsync($"api/Test/{id}")).StatusCode);
         }

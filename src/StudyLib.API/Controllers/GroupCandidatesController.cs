@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Cors;
 using System.Linq;
+using System.Security.Claims;
 using Microsoft.AspNetCore.Authorization;
 
 namespace StudyLib.API.Controllers
@@ -60,6 +61,8 @@ namespace StudyLib.API.Controllers
         [HttpGet("accept/{groupId}/{userId}")]
         public async Task<IActionResult> AcceptGroupCandidate(long groupId, string userId)
         {
+            var members = (await GroupsRepository.GetGroupById(groupId)).Users;
+            if (members.Any() && !members.Any(u => u.Id == User.FindFirstValue(ClaimTypes.NameIdentifier))) return Forbid();
             await GroupsRepository.AcceptGroupCandidate(groupId, userId);
 
             GroupHub.NotifyAdmin(GroupHubNotifyTypes.ApprovedRequest, userId);
@@ -80,6 +83,8 @@ namespace StudyLib.API.Controllers
         [HttpDelete("decline/{groupId}/{userId}")]
         public async Task<IActionResult> DeclineGroupCandidate(long groupId, string userId)
         {
+            var members = (await GroupsRepository.GetGroupById(groupId)).Users;
+            if (members.Any() && !members.Any(u => u.Id == User.FindFirstValue(ClaimTypes.NameIdentifier))) return Forbid();
             await GroupsRepository.DeclineGroupCandidate(groupId, userId);
             GroupHub.NotifyAdmin(GroupHubNotifyTypes.DeniedRequest, userId);
 

@@ -76,6 +76,7 @@ namespace StudyLib.API.Controllers
 
         // PUT: api/Groups/update/5
         [HttpPut("update/{id}")]
+        [Authorize]
         public async Task<IActionResult> PutGroup(long id, Group group)
         {
             var result = await GroupsRepository.UpdateGroup(id, group);
@@ -101,8 +102,13 @@ namespace StudyLib.API.Controllers
         }
 
         [HttpGet("leave/{id}/{userId}")]
+        [Authorize]
         public async Task<IActionResult> LeaveGroup(long id, string userId)
         {
+            if (User.FindFirstValue(ClaimTypes.NameIdentifier) != userId)
+            {
+                return BadRequest("Неправильний запит!");
+            }
 
             try
             {
@@ -133,6 +139,7 @@ namespace StudyLib.API.Controllers
 
         // POST: api/Groups/add
         [HttpPost("add")]
+        [Authorize]
         public async Task<ActionResult<Group>> PostGroup(Group group)
         {
 
@@ -158,6 +165,7 @@ namespace StudyLib.API.Controllers
 
         // DELETE: api/Groups/delete/5
         [HttpDelete("delete/{id}")]
+        [Authorize]
         public async Task<ActionResult<Group>> DeleteGroup(long id)
         {
             var result = await GroupsRepository.DeleteGroup(id);

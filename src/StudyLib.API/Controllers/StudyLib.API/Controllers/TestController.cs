@@ -69,6 +69,12 @@ namespace StudyLib.API.Controllers
                 return NotFound();
             }
 
+            if (!await _context.GroupMasters.Where(a => a.SubjectId == minorExam.SubjectId)
+                .Where(a => a.ApplicationUserId == User.FindFirstValue(ClaimTypes.NameIdentifier)).AnyAsync())
+            {
+                return StatusCode(StatusCodes.Status403Forbidden);
+            }
+
             _context.MinorExams.Remove(minorExam);
             await _context.SaveChangesAsync();
 
