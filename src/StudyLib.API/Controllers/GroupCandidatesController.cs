@@ -29,7 +29,7 @@ namespace StudyLib.API.Controllers
                     firstName = a.FirstName,
                     lastName = a.LastName,
                     email = a.Email,
-                    isTeamApplicant = GroupsRepository.IsGroupCandidateAsync(groupId, a.Id)
+                    isTeamApplicant = GroupsRepository.IsGroupCandidate(groupId, a.Id)
                 })
             );
         }

@@ -106,7 +106,7 @@ namespace StudyLib.API
             }
         }
 
-        public static bool IsGroupCandidateAsync(long groupId, string userId)
+        public static bool IsGroupCandidate(long groupId, string userId)
         {
             using (var context = new ApplicationDbContext())
             {
