@@ -112,7 +112,7 @@ namespace StudyLib.API.Controllers
 
             try
             {
-                var result = await GroupsRepository.LeaveGroup(id, userId);
+                await GroupsRepository.LeaveGroup(id, userId);
                 var allGroups = await GroupsRepository.GetGroups();
 
                 GroupHub.SentGroups(allGroups.Select(g =>
@@ -168,7 +168,7 @@ namespace StudyLib.API.Controllers
         [Authorize]
         public async Task<ActionResult<Group>> DeleteGroup(long id)
         {
-            var result = await GroupsRepository.DeleteGroup(id);
+            await GroupsRepository.DeleteGroup(id);
 
             return NoContent();
         }

@@ -37,7 +37,7 @@ namespace StudyLib.API.Controllers
         {
             try
             {
-                var result = await SubjectDeleteRequestsRepository.ApproveSubjectDeleteRequest(deletionRequest);
+                await SubjectDeleteRequestsRepository.ApproveSubjectDeleteRequest(deletionRequest);
 
                 GroupHub.NotifyGroup(GroupHubNotifyTypes.RequestApprovedUserNotify, deletionRequest.Note.Author.Id);
             }
@@ -56,7 +56,7 @@ namespace StudyLib.API.Controllers
         {
             try
             {
-                var result = await SubjectDeleteRequestsRepository.AddRequest(deletionRequest);
+                await SubjectDeleteRequestsRepository.AddRequest(deletionRequest);
 
                 GroupHub.NotifyGroup(GroupHubNotifyTypes.PendingRequest, deletionRequest.Group.Id.ToString());
             }
@@ -74,7 +74,7 @@ namespace StudyLib.API.Controllers
             try
             {
                 var request = await SubjectDeleteRequestsRepository.Get(id);
-                var result = await SubjectDeleteRequestsRepository.CancelRequest(request);
+                await SubjectDeleteRequestsRepository.CancelRequest(request);
 
                 GroupHub.NotifyGroup(GroupHubNotifyTypes.PendingRequest, request.Group.Id.ToString());
                 GroupHub.NotifyGroup(GroupHubNotifyTypes.RequestCanceledUserNotify, request.Note.Author.Id);
