@@ -28,7 +28,7 @@ namespace StudyLib.API.Data
                        select new GroupMaster
                        {
                            StudyGroupId = c.GroupId,
-                           SubjectId = (long?)s.Id,
+                           SubjectId = s.Id,
                            ApplicationUserId = c.ApplicationUserId
                        };
             }
